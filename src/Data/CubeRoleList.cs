@@ -44,7 +44,7 @@ namespace CubesRolesConfigurator.Data
             {
                 // Every get returns a fresh view over the same table; edits through it change the
                 // shared table.
-                return mainTable.AsDataView();
+                return new DataView(mainTable);
             }
             set
             {
@@ -91,7 +91,7 @@ namespace CubesRolesConfigurator.Data
             newRow["FileName"] = fileName;
             // The cube name is the file's parent folder, e.g. C:\Proj\Sales\Role1.role gives
             // "Sales".
-            String[] realName = Path.GetDirectoryName(fileName).Split(new char[]{'\\'});
+            String[] realName = Path.GetDirectoryName(fileName).Split(new char[]{Path.DirectorySeparatorChar});
             newRow["CubeName"] = realName[realName.Length-1];
             newRow["ShortFileName"] = Path.GetFileName(fileName);
             // Duplicates are checked by full path only, after the row is built; a repeat is
@@ -141,10 +141,10 @@ namespace CubesRolesConfigurator.Data
         public static Process Deploy(DataRow el)
         {
             String filename = el["FileName"].ToString();
-            String[] realName = Path.GetDirectoryName(filename).Split(new char[]{'\\'});
+            String[] realName = Path.GetDirectoryName(filename).Split(new char[]{Path.DirectorySeparatorChar});
             // The .sln is first sought one level above the role's folder, e.g.
             // C:\Proj\Sales\Role1.role searches C:\Proj, then C:\Proj\Sales.
-            String pathToDim = String.Join("\\", realName, 0, realName.Length - 1);
+            String pathToDim = String.Join(Path.DirectorySeparatorChar.ToString(), realName, 0, realName.Length - 1);
             String[] files = Directory.GetFiles(pathToDim);
             String sln = String.Empty;
             foreach (String file in files)
@@ -169,8 +169,15 @@ namespace CubesRolesConfigurator.Data
                 }
             }
 
+            // The cube's data sources get their empty credentials filled before the build.
+            foreach (String ds in Directory.GetFiles(Path.GetDirectoryName(filename), "*.ds"))
+            {
+                DataSource.SavePassword(ds);
+            }
+
+            String devEnv = System.Configuration.ConfigurationManager.AppSettings["DevEnv"];
             ProcessStartInfo procSI = new ProcessStartInfo();
-            procSI.FileName = "C:\\Program Files (x86)\\Microsoft Visual Studio 9.0\\Common7\\IDE\\devenv.exe";
+            procSI.FileName = devEnv;
             procSI.Arguments = "\"" + sln + "\" /rebuild";
             // Output is redirected but never read; a process that fills its buffer can stall
             // before exiting.
@@ -179,7 +186,7 @@ namespace CubesRolesConfigurator.Data
             // Blocks the calling task until the rebuild ends; the deploy starts whatever the
             // rebuild result.
             proc.WaitForExit();
-            proc = Process.Start(new ProcessStartInfo() { FileName = "C:\\Program Files (x86)\\Microsoft Visual Studio 9.0\\Common7\\IDE\\devenv.exe", 
+            proc = Process.Start(new ProcessStartInfo() { FileName = devEnv, 
                 Arguments = "\"" + sln + "\" /deploy",
                 RedirectStandardError = true, RedirectStandardOutput = true, UseShellExecute = false});
             return proc;

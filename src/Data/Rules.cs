@@ -37,7 +37,7 @@ namespace CubesRolesConfigurator.Data
         /// </summary>
         public DataView Data
         {
-            get { return data.AsDataView(); }
+            get { return new DataView(data); }
             // Replaces the table without raising PropertyChanged.
             set { data = value.Table; }
         }
