@@ -91,7 +91,7 @@ namespace CubesRolesConfigurator.Tests
             adder.ConnectToOLAP("Nowhere");
             adder.Add("CORP\\ivanov", "Role1.role", "tester");
             Assert.Contains("utl_cubes_etl_dates", adder.GetError());
-            Assert.Contains("Nowhere", adder.GetError().Replace("utl_cubes_etl_dates", ""));
+            Assert.Contains("Nowhere", adder.GetError());
             Assert.Contains("Role1", adder.GetError());
             Assert.Empty(log());
         }
