@@ -36,22 +36,17 @@ namespace DevExpress.Xpf.Grid
     {
         public GridControl()
         {
-            Columns = new GridColumnCollection();
+            Columns = new List<GridColumn>();
             Grid.SetIsSharedSizeScope(this, true);
         }
 
-        public GridColumnCollection Columns { get; set; }
+        public List<GridColumn> Columns { get; set; }
 
         public TableView View { get; set; }
 
         protected override DependencyObject GetContainerForItemOverride()
         {
             return new Grid();
-        }
-
-        protected override bool IsItemItsOwnContainerOverride(object item)
-        {
-            return false;
         }
 
         protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
@@ -77,10 +72,6 @@ namespace DevExpress.Xpf.Grid
                 row.Children.Add(cell);
             }
         }
-    }
-
-    public class GridColumnCollection : List<GridColumn>
-    {
     }
 
     public class GridColumn
