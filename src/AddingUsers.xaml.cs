@@ -117,16 +117,15 @@ namespace CubesRolesConfigurator
                 string[] members = usernames.Split(new char[] { ';' });
                 if (members.Length <= 0) return;
 
-                PrincipalContext pc;
                 UserPrincipal up;
 
+                // One domain context serves every name in the loop.
+                using (PrincipalContext pc = new PrincipalContext(ContextType.Domain))
                 foreach (var name in members)
                 {
-                    // A new domain context is created for each name in the loop.
-                    pc = new PrincipalContext(ContextType.Domain);
-                    up = UserPrincipal.FindByIdentity(pc, name);
                     // Names that are not found go to tbBad unchanged. Found ones are stored by
                     // SamAccountName, which is what Save later prefixes with the domain.
+                    using (up = UserPrincipal.FindByIdentity(pc, name))
                     if (up == null)
                         tbBad.Text += name + ";";
                     else
@@ -145,8 +144,8 @@ namespace CubesRolesConfigurator
             {
                 if (rule != null)
                 {
-                    // DeleteFromList matches by suffix, so a bare login also removes the
-                    // DOMAIN\login entry.
+                    // DeleteFromList matches the login after the domain, so a bare login also
+                    // removes the DOMAIN\login entry.
                     rule.DeleteFromList(txtNewUsers.Text.Split(new char[] { ';' }));
                 }
                 else

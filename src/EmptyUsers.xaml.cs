@@ -53,7 +53,7 @@ namespace CubesRolesConfigurator
                         string filename = ruleRow["FileName"].ToString();
                         Rules rl = new Rules();
                         rl.Init(filename);
-                        // The name is upper-cased, but the suffix match in DeleteFromList is
+                        // The name is upper-cased, but the match in DeleteFromList is
                         // case-insensitive, so it still matches.
                         rl.DeleteFromList(new string[] { row["UserName"].ToString() });
                     }

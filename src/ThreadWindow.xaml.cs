@@ -21,7 +21,7 @@ namespace CubesRolesConfigurator
         Object locker = new Object();
         List<System.Threading.Tasks.Task> tasks;
         Dictionary<String, Process> procDict;
-        bool isKilled;
+        List<Process> killed;
         bool isAsync;
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace CubesRolesConfigurator
         /// </summary>
         public ThreadWindow(CubeRoleList inel, bool isasync)
         {
-            isKilled = false;
+            killed = new List<Process>();
             isAsync = isasync;
             // Status changes come from pool threads through ChangeStatus, so the grid's
             // cross-thread check is turned off here rather than marshalling to the dispatcher.
@@ -80,6 +80,7 @@ namespace CubesRolesConfigurator
 
         void startTh(DataRow el)
         {
+            string status = "Finished";
             try
             {
 
@@ -106,34 +107,51 @@ namespace CubesRolesConfigurator
             }
             catch (Exception exc)
             {
-                // A failure shows a box from the worker thread and still falls through to
-                // "Finished", so the status never records an error.
+                // A failure shows a box from the worker thread and marks the row "Error".
                 MessageBox.Show(el["CubeName"].ToString() + " : " + exc.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                status = "Error";
             }
-            data.ChangeStatus(el, "Finished");
+            lock (locker)
+            {
+                data.ChangeStatus(el, status);
+            }
         }
 
         void startProcTh(DataRow el)
         {
             
             // Deploy has already waited for the rebuild; the returned process is the deploy run.
-            Process OProcess = CubeRoleList.Deploy(el);
+            Process OProcess;
+            try
+            {
+                OProcess = CubeRoleList.Deploy(el);
+            }
+            catch (Exception exc)
+            {
+                MessageBox.Show(el["CubeName"].ToString() + " : " + exc.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                lock (locker)
+                {
+                    data.ChangeStatus(el, "Error");
+                }
+                return;
+            }
             // Keyed by cube name, so two rows on the same cube keep only the first process and the
             // Kill button reaches only that one.
-            if (!procDict.ContainsKey(el["CubeName"].ToString()))
+            lock (locker)
             {
-                procDict.Add(el["CubeName"].ToString(), OProcess);
+                if (!procDict.ContainsKey(el["CubeName"].ToString()))
+                {
+                    procDict.Add(el["CubeName"].ToString(), OProcess);
+                }
             }
             OProcess.WaitForExit();
 
             lock (locker)
             {
-                // isKilled is one flag for the whole window, cleared by whichever task finishes
-                // next, not necessarily the one killed.
-                if (isKilled)
+                // Only the process that was killed marks its own row "Killed".
+                if (killed.Remove(OProcess))
                 {
                     data.ChangeStatus(el, "Killed");
-                    isKilled = false;
                 }
                 else
                 {
@@ -142,16 +160,21 @@ namespace CubesRolesConfigurator
             }
             OProcess.Close();
 
-            if (procDict.ContainsKey(el["CubeName"].ToString()))
+            lock (locker)
             {
-                procDict.Remove(el["CubeName"].ToString());
+                // A row whose process was not tracked leaves the other row's entry in place.
+                Process tracked;
+                if (procDict.TryGetValue(el["CubeName"].ToString(), out tracked) && tracked == OProcess)
+                {
+                    procDict.Remove(el["CubeName"].ToString());
+                }
             }
         }
 
 
         /// <summary>
-        /// One button does both jobs: a row in "Started" is killed, any other row is rerun through
-        /// the deploy path.
+        /// One button does both jobs: a row in "Started" is killed, any other row is rerun in the
+        /// window's mode.
         /// </summary>
         private void btnKill_Click(object sender, RoutedEventArgs e)
         {
@@ -175,14 +198,17 @@ namespace CubesRolesConfigurator
                     if (searchRow["Status"].ToString() == "Started")
                     {
                         Process prcss;
-                        procDict.TryGetValue(searchRow["CubeName"].ToString(), out prcss);
+                        lock (locker)
+                        {
+                            procDict.TryGetValue(searchRow["CubeName"].ToString(), out prcss);
+                        }
                         // Killing exists only in deploy mode; in sync mode a started row has
                         // nothing to kill and the click does nothing.
                         if (!isAsync && prcss != null)
                         {
                             lock (locker)
                             {
-                                isKilled = true;
+                                killed.Add(prcss);
                                 prcss.Kill();
                             }
                         }
@@ -193,9 +219,12 @@ namespace CubesRolesConfigurator
                         {
                             data.ChangeStatus(searchRow, "Started");
                         }
-                        // A rerun passes the bound row itself, not a copy, and always uses the
-                        // deploy path whatever mode the window was opened in.
-                        tasks.Add(System.Threading.Tasks.Task.Factory.StartNew(() => startProcTh(searchRow)));
+                        // A rerun passes the bound row itself, not a copy, through the path of the
+                        // mode the window was opened in.
+                        if (isAsync)
+                            tasks.Add(System.Threading.Tasks.Task.Factory.StartNew(() => startTh(searchRow)));
+                        else
+                            tasks.Add(System.Threading.Tasks.Task.Factory.StartNew(() => startProcTh(searchRow)));
                     }
                     
                 }

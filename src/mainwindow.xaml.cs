@@ -78,9 +78,8 @@ namespace CubesRolesConfigurator
                 saveFileDialog.InitialDirectory = System.Configuration.ConfigurationManager.AppSettings["WorkDir"];
                 // Prefills the last saved or loaded name so a plain confirm overwrites it.
                 saveFileDialog.FileName = currFile;
-                saveFileDialog.ShowDialog();
-
-                if (String.IsNullOrEmpty(saveFileDialog.FileName))
+                // A cancel returns false and leaves the prefilled name, so it is checked here.
+                if (saveFileDialog.ShowDialog() != true || String.IsNullOrEmpty(saveFileDialog.FileName))
                 {
                     return;
                 }

@@ -124,10 +124,11 @@ namespace CubesRolesConfigurator.Data
             string CubeName = string.Empty; // куб
             BaseTable table = new BaseTable();
             string path = ConfigurationManager.AppSettings["SQLQueries"];
+            OracleConnection mainCon = null;
 
             try
             {
-                OracleConnection mainCon = new OracleConnection(ConfigurationManager.AppSettings["oracon"]);
+                mainCon = new OracleConnection(ConfigurationManager.AppSettings["oracon"]);
                 mainCon.Open();
                 
                 table.setConAndPath(path, mainCon);
@@ -152,6 +153,8 @@ namespace CubesRolesConfigurator.Data
             }
             catch (Exception ex)
             {
+                if (mainCon != null)
+                    mainCon.Close();
                 // Keeps a load error that was already recorded and appends the exception message
                 // to it.
                 if (err.Length == 0)

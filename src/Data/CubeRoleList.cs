@@ -155,7 +155,6 @@ namespace CubesRolesConfigurator.Data
                     break;
                 }
             }
-            // With no .sln in either folder, devenv gets an empty quoted path.
             if (sln == String.Empty)
             {
                 files = Directory.GetFiles(Path.GetDirectoryName(filename));
@@ -168,6 +167,8 @@ namespace CubesRolesConfigurator.Data
                     }
                 }
             }
+            if (sln == String.Empty)
+                throw new FileNotFoundException("No .sln found for " + filename);
 
             // The cube's data sources get their empty credentials filled before the build.
             foreach (String ds in Directory.GetFiles(Path.GetDirectoryName(filename), "*.ds"))
@@ -179,16 +180,21 @@ namespace CubesRolesConfigurator.Data
             ProcessStartInfo procSI = new ProcessStartInfo();
             procSI.FileName = devEnv;
             procSI.Arguments = "\"" + sln + "\" /rebuild";
-            // Output is redirected but never read; a process that fills its buffer can stall
-            // before exiting.
+            // The redirected output is drained as it comes, so a long build log cannot fill the
+            // pipe and stall devenv.
             procSI.RedirectStandardError = true; procSI.RedirectStandardOutput = true; procSI.UseShellExecute = false;
             Process proc = Process.Start(procSI);
-            // Blocks the calling task until the rebuild ends; the deploy starts whatever the
-            // rebuild result.
+            proc.BeginOutputReadLine(); proc.BeginErrorReadLine();
+            // Blocks the calling task until the rebuild ends; a failed rebuild is not deployed.
             proc.WaitForExit();
+            int rebuildCode = proc.ExitCode;
+            proc.Close();
+            if (rebuildCode != 0)
+                throw new Exception("Rebuild of " + sln + " failed with code " + rebuildCode);
             proc = Process.Start(new ProcessStartInfo() { FileName = devEnv, 
                 Arguments = "\"" + sln + "\" /deploy",
                 RedirectStandardError = true, RedirectStandardOutput = true, UseShellExecute = false});
+            proc.BeginOutputReadLine(); proc.BeginErrorReadLine();
             return proc;
         }
         /// <summary>

@@ -170,9 +170,9 @@ namespace CubesRolesConfigurator.Data
                     List<DataRow> delRows = new List<DataRow>();
                     foreach (var row in data.Rows)
                     {
-                        // Uses a case-insensitive suffix match on the trimmed name. For example,
-                        // "ivanov" matches "DOMAIN\IVANOV" but also "DOMAIN\PETROVIVANOV".
-                        if (((DataRow)row)["UserName"].ToString().ToUpper().Trim().EndsWith(item.ToUpper()))
+                        // Case-insensitive match of the whole trimmed name or of the login after its
+                        // domain: "ivanov" matches "DOMAIN\IVANOV" but not "DOMAIN\PETROVIVANOV".
+                        if (("\\" + ((DataRow)row)["UserName"].ToString().ToUpper().Trim()).EndsWith("\\" + item.ToUpper()))
                             delRows.Add((DataRow)row);
                     }
 
@@ -220,13 +220,12 @@ namespace CubesRolesConfigurator.Data
         {
             // Only reads. The result list gets detached rows holding the upper-cased name and this
             // role's name. Rows are never removed here.
-            PrincipalContext context = new PrincipalContext(ContextType.Domain);
-
+            using (PrincipalContext context = new PrincipalContext(ContextType.Domain))
             foreach (var item in data.Rows)
             {
                 string name = ((DataRow)item)["UserName"].ToString().ToUpper().Trim();
 
-                UserPrincipal up = UserPrincipal.FindByIdentity(context, name);
+                using (UserPrincipal up = UserPrincipal.FindByIdentity(context, name))
                 if (up == null)
                 {
                     DataRow newRow = data.NewRow();

@@ -9,16 +9,25 @@ namespace System.DirectoryServices.AccountManagement
         Domain = 1
     }
 
-    public class PrincipalContext
+    // Nothing is held open here, so Dispose has nothing to release.
+    public class PrincipalContext : IDisposable
     {
         public PrincipalContext(ContextType contextType)
         {
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public abstract class Principal
+    public abstract class Principal : IDisposable
     {
         public string SamAccountName { get; protected set; }
+
+        public void Dispose()
+        {
+        }
     }
 
     public class UserPrincipal : Principal

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 using CubesRolesConfigurator.Data;
 using Xunit;
 
@@ -47,8 +48,10 @@ namespace CubesRolesConfigurator.Tests
         [Fact]
         public void DeployRebuildsThenDeploysTheSolution()
         {
+            // Enough projects that the build log outgrows a pipe's buffer.
             string sln = Path.Combine(dir, "Cubes.sln");
-            File.WriteAllText(sln, "");
+            for (int i = 0; i < 1000; i++)
+                File.AppendAllText(sln, "Project(\"{F14B399A-7131-4C87-9E4B-1186C45EF12D}\") = \"Cube" + i + "\", \"Cube" + i + "\\Cube" + i + ".dwproj\"\nEndProject\n");
             string ds = Path.Combine(dir, "Sales", "Cubes.ds");
             Directory.CreateDirectory(Path.GetDirectoryName(ds));
             File.WriteAllText(ds, "<DataSource><ConnectionString>Data Source=csodb;User ID=;Password=;</ConnectionString></DataSource>");
@@ -68,11 +71,10 @@ namespace CubesRolesConfigurator.Tests
         {
             CubeRoleList list = new CubeRoleList();
             list.AddRow(RulesTests.WriteRole(cubeDir, "Role1.role"));
-            using (Process process = CubeRoleList.Deploy(list.MainTable.Table.Rows[0]))
-            {
-                process.WaitForExit();
+            Task<Process> run = Task.Run(() => { Process process = CubeRoleList.Deploy(list.MainTable.Table.Rows[0]); process.WaitForExit(); return process; });
+            Assert.True(run.Wait(TimeSpan.FromSeconds(30)), "devenv did not finish");
+            using (Process process = run.Result)
                 Assert.Equal(0, process.ExitCode);
-            }
         }
     }
 }

@@ -45,21 +45,22 @@ namespace CubesRolesConfigurator.Tests
         [Fact]
         public void MembersAreListedDeletedAddedAndRemoved()
         {
-            string file = WriteRole(dir, "Role1.role", "CORP\\ivanov", "CORP\\petrov", "CORP\\sidorov");
+            string file = WriteRole(dir, "Role1.role", "CORP\\ivanov", "CORP\\petrov", "CORP\\sidorov", "CORP\\isidorov");
             Rules rules = new Rules();
             rules.Init(file);
-            Assert.Equal(new[] { "CORP\\ivanov", "CORP\\petrov", "CORP\\sidorov" }, rowMembers(rules));
+            Assert.Equal(new[] { "CORP\\ivanov", "CORP\\petrov", "CORP\\sidorov", "CORP\\isidorov" }, rowMembers(rules));
 
             rules.Delete("CORP\\petrov", rules.Data[1]);
-            Assert.Equal(new[] { "CORP\\ivanov", "CORP\\sidorov" }, rowMembers(rules));
-            Assert.Equal(new[] { "CORP\\ivanov", "CORP\\sidorov" }, fileMembers(file));
-
-            rules.Save(new[] { "smirnov", "IVANOV", "" });
-            Assert.Equal(new[] { "CORP\\ivanov", "CORP\\sidorov", "CORP\\smirnov" }, rowMembers(rules));
+            Assert.Equal(new[] { "CORP\\ivanov", "CORP\\sidorov", "CORP\\isidorov" }, rowMembers(rules));
             Assert.Equal(rowMembers(rules), fileMembers(file));
 
+            rules.Save(new[] { "smirnov", "IVANOV", "" });
+            Assert.Equal(new[] { "CORP\\ivanov", "CORP\\sidorov", "CORP\\isidorov", "CORP\\smirnov" }, rowMembers(rules));
+            Assert.Equal(rowMembers(rules), fileMembers(file));
+
+            // A login that ends another member's login removes only its own member.
             rules.DeleteFromList(new[] { "sidorov" });
-            Assert.Equal(new[] { "CORP\\ivanov", "CORP\\smirnov" }, rowMembers(rules));
+            Assert.Equal(new[] { "CORP\\ivanov", "CORP\\isidorov", "CORP\\smirnov" }, rowMembers(rules));
             Assert.Equal(rowMembers(rules), fileMembers(file));
         }
 
