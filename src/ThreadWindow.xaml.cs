@@ -102,7 +102,7 @@ namespace CubesRolesConfigurator
                 }
                 adder.DeleteNotFound(usersList, el["ShortFileName"].ToString(), el["CubeName"].ToString());
 
-                adder.DisconextFromOLAP();
+                adder.DisconnectFromOLAP();
                 
             }
             catch (Exception exc)

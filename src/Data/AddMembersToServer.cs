@@ -190,11 +190,11 @@ namespace CubesRolesConfigurator.Data
 
         #endregion
 
-        #region | DisconextFromOLAP |
+        #region | DisconnectFromOLAP |
         /// <summary>
-        /// метод DisconextFromOLAP
+        /// метод DisconnectFromOLAP
         /// </summary>
-        public void DisconextFromOLAP()
+        public void DisconnectFromOLAP()
         {
                 // Pending changes are committed before disconnecting. Disconnecting without
                 // UpdateDB would drop them.

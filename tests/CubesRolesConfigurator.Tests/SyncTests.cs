@@ -72,7 +72,7 @@ namespace CubesRolesConfigurator.Tests
                 adder.Add(userrow["UserName"].ToString(), "Role1.role", "tester");
             }
             adder.DeleteNotFound(usersList, "Role1.role", "Sales");
-            adder.DisconextFromOLAP();
+            adder.DisconnectFromOLAP();
 
             Assert.Equal(new[] { "corp\\IVANOV", "CORP\\petrov" }, File.ReadAllLines(role));
             Assert.Equal(new[] { "CREATE CORP\\petrov Role1.role SalesCube" }, log());
@@ -104,7 +104,7 @@ namespace CubesRolesConfigurator.Tests
             adder.ConnectToOLAP("Sales");
 
             adder.Delete("corp\\PETROV", "Role1.role", "tester");
-            adder.DisconextFromOLAP();
+            adder.DisconnectFromOLAP();
 
             Assert.Equal(new[] { "CORP\\ivanov" }, File.ReadAllLines(role));
             Assert.Equal(new[] { "DELETE corp\\PETROV Role1.role SalesCube" }, log());
