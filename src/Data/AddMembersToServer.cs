@@ -19,7 +19,7 @@ namespace CubesRolesConfigurator.Data
         /// Collects errors across calls and is never cleared. Read it through GetError.
         /// </summary>
         public StringBuilder errBuilder;
-        private AnalysisService anser;
+        private AnalysisService analysisService;
         private string serverName;
         private string cubename;
 
@@ -31,7 +31,7 @@ namespace CubesRolesConfigurator.Data
         public AddMembersToServer()
         {
             errBuilder = new StringBuilder();
-            anser = new AnalysisService();
+            analysisService = new AnalysisService();
             serverName = ConfigurationManager.AppSettings["OLAPServer"];
         }
 
@@ -45,7 +45,7 @@ namespace CubesRolesConfigurator.Data
             // AppendLine also runs on an empty message, which adds blank lines. GetError trims
             // them away.
             errBuilder.AppendLine(cubenameERR);
-            return anser.CheckState(cubename);
+            return analysisService.CheckState(cubename);
 
         }
 
@@ -63,11 +63,11 @@ namespace CubesRolesConfigurator.Data
         #endregion
 
 
-        #region | saveToLogFile |
+        #region | saveToLog |
         /// <summary>
-        /// метод saveToLogFile
+        /// метод saveToLog
         /// </summary>
-        void saveToLogFile(string action, string createdby, string username, string cubegroup, string cubename)
+        void saveToLog(string action, string createdby, string username, string cubegroup, string cubename)
         {
             // Takes the same query-file path and Oracle connection settings that getCubeName uses.
             string path = ConfigurationManager.AppSettings["SQLQueries"];
@@ -83,21 +83,21 @@ namespace CubesRolesConfigurator.Data
             {
                 logTable.setConAndPath(path, logCon);
 
-                List<OracleParameter> parame = new List<OracleParameter>();
-                parame.Add(Queries.addParam(OracleType.VarChar, action, "action"));
-                parame.Add(Queries.addParam(OracleType.DateTime, DateTime.Now, "createddate"));
-                parame.Add(Queries.addParam(OracleType.VarChar, createdby, "createdby"));
-                parame.Add(Queries.addParam(OracleType.VarChar, username, "account"));
+                List<OracleParameter> parameters = new List<OracleParameter>();
+                parameters.Add(Queries.addParam(OracleType.VarChar, action, "action"));
+                parameters.Add(Queries.addParam(OracleType.DateTime, DateTime.Now, "createddate"));
+                parameters.Add(Queries.addParam(OracleType.VarChar, createdby, "createdby"));
+                parameters.Add(Queries.addParam(OracleType.VarChar, username, "account"));
                 // Fields that do not apply to cube roles are filled with "" or -1.
-                parame.Add(Queries.addParam(OracleType.VarChar, "", "tabnum"));
-                parame.Add(Queries.addParam(OracleType.Int32, -1, "id_org_struct"));
-                parame.Add(Queries.addParam(OracleType.VarChar, cubegroup, "sitegroup"));
-                parame.Add(Queries.addParam(OracleType.VarChar, cubename, "sitename"));
-                parame.Add(Queries.addParam(OracleType.Int32, -1, "id_group"));
-                parame.Add(Queries.addParam(OracleType.VarChar, "", "username"));
-                parame.Add(Queries.addParam(OracleType.VarChar, "Cubes", "sitegroup2"));
+                parameters.Add(Queries.addParam(OracleType.VarChar, "", "tabnum"));
+                parameters.Add(Queries.addParam(OracleType.Int32, -1, "id_org_struct"));
+                parameters.Add(Queries.addParam(OracleType.VarChar, cubegroup, "sitegroup"));
+                parameters.Add(Queries.addParam(OracleType.VarChar, cubename, "sitename"));
+                parameters.Add(Queries.addParam(OracleType.Int32, -1, "id_group"));
+                parameters.Add(Queries.addParam(OracleType.VarChar, "", "username"));
+                parameters.Add(Queries.addParam(OracleType.VarChar, "Cubes", "sitegroup2"));
 
-                logTable.ExecQuery("saveToLog", parame);
+                logTable.ExecQuery("saveToLog", parameters);
 
                 logCon.Close();
             }
@@ -133,10 +133,10 @@ namespace CubesRolesConfigurator.Data
                 
                 table.setConAndPath(path, mainCon);
 
-                List<OracleParameter> parame = new List<OracleParameter>();
-                parame.Add(Queries.addParam(OracleType.VarChar, ProjectNameForCube, "ProjectNameForCube"));
+                List<OracleParameter> parameters = new List<OracleParameter>();
+                parameters.Add(Queries.addParam(OracleType.VarChar, ProjectNameForCube, "ProjectNameForCube"));
 
-                string retn = table.Load("GetCubeName", parame, typeof(Enums.UNKNOWN), false);
+                string retn = table.Load("GetCubeName", parameters, typeof(Enums.UNKNOWN), false);
                 if (retn.Length > 0)
                     err = "getCubeName: " + retn;
                 if (table.Rows.Count == 0)
@@ -176,14 +176,14 @@ namespace CubesRolesConfigurator.Data
         {
            string err ;
                 cubename = getCubeName(ProjectNameForCube,out err);
-            string anserErrorMessage;
-                anser.ConnectAnalysisServices(serverName, cubename, out anserErrorMessage);
+            string analysisServiceError;
+                analysisService.ConnectAnalysisServices(serverName, cubename, out analysisServiceError);
             // A cube missing from the table is not reported unless the connection itself also
             // failed. In that case the input name was used as the cube name.
-            if(err!= "getCubeName: КУб не найден, пожалуйста, добавте его в таблицу utl_cubes_etl_dates!" || anserErrorMessage!=string.Empty)
+            if(err!= "getCubeName: КУб не найден, пожалуйста, добавте его в таблицу utl_cubes_etl_dates!" || analysisServiceError!=string.Empty)
                 {
                      errBuilder.Append(err);
-                     errBuilder.Append(anserErrorMessage);
+                     errBuilder.Append(analysisServiceError);
                 }
        
         }
@@ -198,8 +198,8 @@ namespace CubesRolesConfigurator.Data
         {
                 // Pending changes are committed before disconnecting. Disconnecting without
                 // UpdateDB would drop them.
-                anser.UpdateDB();
-                anser.Disconnect();
+                analysisService.UpdateDB();
+                analysisService.Disconnect();
         }
 
         #endregion
@@ -208,16 +208,16 @@ namespace CubesRolesConfigurator.Data
         {
                 // The cubeName parameter is ignored; the field set during connect is used. Role
                 // names are passed without the ".role" suffix.
-                anser.DeleteNotFound(fileMembers, roleName.Replace(".role", ""), cubename);
+                analysisService.DeleteNotFound(fileMembers, roleName.Replace(".role", ""), cubename);
         }
 
         public void Add(string realuser, string rolename, string createdby)
         {
             string errString;
-            bool saveLog = anser.AddNewMembers(realuser, rolename.Replace(".role", ""), cubename, out errString);
+            bool unchanged = analysisService.AddNewMembers(realuser, rolename.Replace(".role", ""), cubename, out errString);
             // The log entry is written only when AddNewMembers returns false.
-            if (!saveLog)
-                saveToLogFile("CREATE", createdby, realuser, rolename, cubename);
+            if (!unchanged)
+                saveToLog("CREATE", createdby, realuser, rolename, cubename);
             errBuilder.AppendLine(errString);
 
         }
@@ -225,9 +225,9 @@ namespace CubesRolesConfigurator.Data
         public void Delete(string realuser, string rolename, string createdby)
         {
             string errString;
-            anser.DeleteMembers(realuser, rolename.Replace(".role", ""), cubename, out errString);
+            analysisService.DeleteMembers(realuser, rolename.Replace(".role", ""), cubename, out errString);
 
-            saveToLogFile("DELETE", createdby, realuser, rolename, cubename);
+            saveToLog("DELETE", createdby, realuser, rolename, cubename);
             errBuilder.AppendLine(errString);
         }
     }
