@@ -22,22 +22,22 @@ namespace CubesRolesConfigurator
         List<System.Threading.Tasks.Task> tasks;
         Dictionary<String, Process> procDict;
         List<Process> killed;
-        bool isAsync;
+        bool isSync;
 
         /// <summary>
-        /// Deploy mode when isasync is false (one rebuild/deploy process per row); sync mode when
+        /// Deploy mode when issync is false (one rebuild/deploy process per row); sync mode when
         /// true (members pushed straight to the analysis server). Work starts from the constructor,
         /// so showing the window begins it.
         /// </summary>
-        public ThreadWindow(CubeRoleList inel, bool isasync)
+        public ThreadWindow(CubeRoleList inlist, bool issync)
         {
             killed = new List<Process>();
-            isAsync = isasync;
+            isSync = issync;
             // Status changes come from pool threads through ChangeStatus, so the grid's
             // cross-thread check is turned off here rather than marshalling to the dispatcher.
             DevExpress.Xpf.Core.DXGridDataController.DisableThreadingProblemsDetection = true;
             procDict = new Dictionary<string, Process>();
-            data = inel;
+            data = inlist;
             InitializeComponent();
 
             gridControl1.DataContext = data;
@@ -65,10 +65,8 @@ namespace CubesRolesConfigurator
                 {
                     data.ChangeStatus(el, "Started");
                 }
-                if (!isAsync)
+                if (!isSync)
                 {
-                    // Note the inversion: a false isAsync runs the deploy path, a true one runs
-                    // the member sync.
                     tasks.Add(System.Threading.Tasks.Task.Factory.StartNew(() => startProcTh(shortEl)));
                 }
                 else
@@ -121,10 +119,10 @@ namespace CubesRolesConfigurator
         {
             
             // Deploy has already waited for the rebuild; the returned process is the deploy run.
-            Process OProcess;
+            Process deployProcess;
             try
             {
-                OProcess = CubeRoleList.Deploy(el);
+                deployProcess = CubeRoleList.Deploy(el);
             }
             catch (Exception exc)
             {
@@ -141,15 +139,15 @@ namespace CubesRolesConfigurator
             {
                 if (!procDict.ContainsKey(el["CubeName"].ToString()))
                 {
-                    procDict.Add(el["CubeName"].ToString(), OProcess);
+                    procDict.Add(el["CubeName"].ToString(), deployProcess);
                 }
             }
-            OProcess.WaitForExit();
+            deployProcess.WaitForExit();
 
             lock (locker)
             {
                 // Only the process that was killed marks its own row "Killed".
-                if (killed.Remove(OProcess))
+                if (killed.Remove(deployProcess))
                 {
                     data.ChangeStatus(el, "Killed");
                 }
@@ -158,13 +156,13 @@ namespace CubesRolesConfigurator
                     data.ChangeStatus(el, "Finished");
                 }
             }
-            OProcess.Close();
+            deployProcess.Close();
 
             lock (locker)
             {
                 // A row whose process was not tracked leaves the other row's entry in place.
                 Process tracked;
-                if (procDict.TryGetValue(el["CubeName"].ToString(), out tracked) && tracked == OProcess)
+                if (procDict.TryGetValue(el["CubeName"].ToString(), out tracked) && tracked == deployProcess)
                 {
                     procDict.Remove(el["CubeName"].ToString());
                 }
@@ -197,19 +195,19 @@ namespace CubesRolesConfigurator
                 {
                     if (searchRow["Status"].ToString() == "Started")
                     {
-                        Process prcss;
+                        Process process;
                         lock (locker)
                         {
-                            procDict.TryGetValue(searchRow["CubeName"].ToString(), out prcss);
+                            procDict.TryGetValue(searchRow["CubeName"].ToString(), out process);
                         }
                         // Killing exists only in deploy mode; in sync mode a started row has
                         // nothing to kill and the click does nothing.
-                        if (!isAsync && prcss != null)
+                        if (!isSync && process != null)
                         {
                             lock (locker)
                             {
-                                killed.Add(prcss);
-                                prcss.Kill();
+                                killed.Add(process);
+                                process.Kill();
                             }
                         }
                     }
@@ -221,7 +219,7 @@ namespace CubesRolesConfigurator
                         }
                         // A rerun passes the bound row itself, not a copy, through the path of the
                         // mode the window was opened in.
-                        if (isAsync)
+                        if (isSync)
                             tasks.Add(System.Threading.Tasks.Task.Factory.StartNew(() => startTh(searchRow)));
                         else
                             tasks.Add(System.Threading.Tasks.Task.Factory.StartNew(() => startProcTh(searchRow)));
