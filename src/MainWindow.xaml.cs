@@ -162,8 +162,8 @@ namespace CubesRolesConfigurator
             {
                 CubeRoleList clst = gridControl1.DataContext as CubeRoleList;
                 // false selects the rebuild/deploy path in ThreadWindow.
-                ThreadWindow rl = new ThreadWindow(clst, false);
-                rl.Show();
+                ThreadWindow threadWindow = new ThreadWindow(clst, false);
+                threadWindow.Show();
             }
             catch (Exception exc)
             {
@@ -245,8 +245,8 @@ namespace CubesRolesConfigurator
             {
                 CubeRoleList clst = gridControl1.DataContext as CubeRoleList;
                 // true selects the member sync path in ThreadWindow.
-                ThreadWindow rl = new ThreadWindow(clst, true);
-                rl.Show();
+                ThreadWindow threadWindow = new ThreadWindow(clst, true);
+                threadWindow.Show();
             }
             catch (Exception exc)
             {

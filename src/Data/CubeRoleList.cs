@@ -91,8 +91,8 @@ namespace CubesRolesConfigurator.Data
             newRow["FileName"] = fileName;
             // The cube name is the file's parent folder, e.g. C:\Proj\Sales\Role1.role gives
             // "Sales".
-            String[] realName = Path.GetDirectoryName(fileName).Split(new char[]{Path.DirectorySeparatorChar});
-            newRow["CubeName"] = realName[realName.Length-1];
+            String[] folders = Path.GetDirectoryName(fileName).Split(new char[]{Path.DirectorySeparatorChar});
+            newRow["CubeName"] = folders[folders.Length-1];
             newRow["ShortFileName"] = Path.GetFileName(fileName);
             // Duplicates are checked by full path only, after the row is built; a repeat is
             // dropped without notice.
@@ -141,11 +141,11 @@ namespace CubesRolesConfigurator.Data
         public static Process Deploy(DataRow el)
         {
             String filename = el["FileName"].ToString();
-            String[] realName = Path.GetDirectoryName(filename).Split(new char[]{Path.DirectorySeparatorChar});
+            String[] folders = Path.GetDirectoryName(filename).Split(new char[]{Path.DirectorySeparatorChar});
             // The .sln is first sought one level above the role's folder, e.g.
             // C:\Proj\Sales\Role1.role searches C:\Proj, then C:\Proj\Sales.
-            String pathToDim = String.Join(Path.DirectorySeparatorChar.ToString(), realName, 0, realName.Length - 1);
-            String[] files = Directory.GetFiles(pathToDim);
+            String parentFolder = String.Join(Path.DirectorySeparatorChar.ToString(), folders, 0, folders.Length - 1);
+            String[] files = Directory.GetFiles(parentFolder);
             String sln = String.Empty;
             foreach (String file in files)
             {
