@@ -43,7 +43,7 @@ namespace CubesRolesConfigurator
                 // The button sits in a cell template, so its DataContext is the grid cell data.
                 // Anything else is ignored.
                 EditGridCellData newItem = (sender as FrameworkElement).DataContext as EditGridCellData;
-                if ((object)newItem != null)
+                if (newItem != null)
                 {
                     DataRowView d = newItem.RowData.Row as DataRowView;
 

@@ -168,12 +168,12 @@ namespace CubesRolesConfigurator.Data
                 if (!string.IsNullOrWhiteSpace(item))
                 {
                     List<DataRow> delRows = new List<DataRow>();
-                    foreach (var row in data.Rows)
+                    foreach (DataRow row in data.Rows)
                     {
                         // Case-insensitive match of the whole trimmed name or of the login after its
                         // domain: "ivanov" matches "DOMAIN\IVANOV" but not "DOMAIN\PETROVIVANOV".
-                        if (("\\" + ((DataRow)row)["UserName"].ToString().ToUpper().Trim()).EndsWith("\\" + item.ToUpper()))
-                            delRows.Add((DataRow)row);
+                        if (("\\" + row["UserName"].ToString().ToUpper().Trim()).EndsWith("\\" + item.ToUpper()))
+                            delRows.Add(row);
                     }
 
                     foreach (var delrow in delRows)
@@ -221,9 +221,9 @@ namespace CubesRolesConfigurator.Data
             // Only reads. The result list gets detached rows holding the upper-cased name and this
             // role's name. Rows are never removed here.
             using (PrincipalContext context = new PrincipalContext(ContextType.Domain))
-            foreach (var item in data.Rows)
+            foreach (DataRow item in data.Rows)
             {
-                string name = ((DataRow)item)["UserName"].ToString().ToUpper().Trim();
+                string name = item["UserName"].ToString().ToUpper().Trim();
 
                 using (UserPrincipal up = UserPrincipal.FindByIdentity(context, name))
                 if (up == null)
@@ -252,7 +252,6 @@ namespace CubesRolesConfigurator.Data
         /// <param name="namelist"></param>
         public string Save(string[] namelist)
         {
-            string retn = string.Empty;
             string domain = ConfigurationManager.AppSettings["Domain"];
 
             // If there is no Members element, one is created under the first Role element. A file
@@ -261,8 +260,8 @@ namespace CubesRolesConfigurator.Data
             if (node == null)
             {
                 node = doc.GetElementsByTagName("Role").Item(0);
-                XmlElement newElement2 = doc.CreateElement("Members", node.NamespaceURI);
-                node.AppendChild(newElement2);
+                XmlElement membersElement = doc.CreateElement("Members", node.NamespaceURI);
+                node.AppendChild(membersElement);
                 node = doc.GetElementsByTagName("Members").Item(0);
             }
 
@@ -307,9 +306,9 @@ namespace CubesRolesConfigurator.Data
             data = CreateTableStruct();
             FillTable();
             if (GetError().Length > 0)
-                throw (new Exception(GetError()));
+                throw new Exception(GetError());
             NotifyPropertyChanged("Data");
-            return retn;
+            return string.Empty;
         }
         #endregion
     }
